@@ -57,9 +57,9 @@ namespace ObnoRex.CADMonomer
             }
             #endregion
             #endregion
-            // This takes the first CADLinkType in the document, which is not necessarily the type
-            // of the picked instance. It throws if there is none.
-            ElementId id = (from Element e in new FilteredElementCollector(doc).OfClass(typeof(CADLinkType)) select e.Id).First();
+            // The path comes from the type of the picked instance, so with several drawings linked
+            // the picked one is read.
+            ElementId id = importInstance.GetTypeId();
             ReadCADUtils readCADUtils = new ReadCADUtils();
             string str = readCADUtils.GetCADPath(id, doc);
             var list = readCADUtils.GetCADTextInfo(str);

@@ -6,6 +6,8 @@ using Autodesk.Revit.DB;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Teigha.Runtime;
+using Line = Teigha.DatabaseServices.Line;
+using Arc = Teigha.DatabaseServices.Arc;
 
 namespace ObnoRex.CADMonomer
 {
