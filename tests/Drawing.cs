@@ -21,6 +21,25 @@ namespace CADMonomer.Tests
             return path;
         }
 
+        /// <summary>
+        /// What the action writes to standard output, where the host's dialogs go.
+        /// </summary>
+        public static string Output(Action action)
+        {
+            var output = new StringWriter();
+            TextWriter standard = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(standard);
+            }
+            return output.ToString().Replace("\r", "");
+        }
+
         public static string Block(string name, string entities, double x = 0, double y = 0) =>
             FormattableString.Invariant($"0|BLOCK|8|0|2|{name}|70|0|10|{x}|20|{y}|30|0|{entities}0|ENDBLK|");
 
