@@ -456,11 +456,11 @@ namespace ObnoRex.CADMonomer
                     if (cur_transfrom != transfromZero) arcObj = arcObj.GetTransformedCopy(cur_transfrom) as Arc;
                     Curve3d Tarc3d = CADPublicMethod.ConvertDbArc2GeoArc3d(arcObj);
                     double endAngle;
-                    // The larger of the two DWG angles becomes the Revit end parameter and the
-                    // smaller the start. Arc.Create receives them as (smaller, larger).
+                    // The DWG start angle becomes the Revit start parameter and the end angle the
+                    // end; an end below the start (an arc crossing 0) gets 2π added.
                     double stAngle;//dwg和Revit的圆弧较小角度和较大角度是相反的。
-                    // Example: StartAngle 3.0 and EndAngle 1.0 give Arc.Create(..., 1.0, 3.0).
-                    if (arcObj.StartAngle > arcObj.EndAngle) { stAngle = arcObj.StartAngle; endAngle = arcObj.EndAngle; }
+                    // Example: StartAngle 3.0 and EndAngle 1.0 give Arc.Create(..., 3.0, 1.0 + 2π).
+                    if (arcObj.StartAngle > arcObj.EndAngle) { stAngle = arcObj.EndAngle + 2 * Math.PI; endAngle = arcObj.StartAngle; }
                     else { stAngle = arcObj.EndAngle; endAngle = arcObj.StartAngle; }
 
                     Autodesk.Revit.DB.Arc line2 = Autodesk.Revit.DB.Arc.Create(
@@ -863,9 +863,9 @@ namespace ObnoRex.CADMonomer
 
                     double endAngle;
                     double stAngle;//dwg和Revit的圆弧较小角度和较大角度是相反的。
-                    // The same ordering as in CollectionRXClass is used, so Arc.Create always
-                    // receives the smaller angle first.
-                    if (arcObj.StartAngle > arcObj.EndAngle) { stAngle = arcObj.StartAngle; endAngle = arcObj.EndAngle; }
+                    // The same ordering as in CollectionRXClass is used, so Arc.Create receives
+                    // the start angle first and an end angle above it.
+                    if (arcObj.StartAngle > arcObj.EndAngle) { stAngle = arcObj.EndAngle + 2 * Math.PI; endAngle = arcObj.StartAngle; }
                     else { stAngle = arcObj.EndAngle; endAngle = arcObj.StartAngle; }
 
                     Autodesk.Revit.DB.Arc line2 = Autodesk.Revit.DB.Arc.Create(

@@ -152,14 +152,13 @@ namespace ObnoRex.CADMonomer
                                                 Arc arc = (Arc) dbj;
                                                 double start;
                                                 double end;
-                                                // Swapping keeps start below end as Arc.Create
-                                                // requires. However, an arc crossing angle 0, such
-                                                // as 350°→10° in radians, then becomes its
-                                                // complement, the long way round.
+                                                // Arc.Create needs start below end, so an arc
+                                                // crossing angle 0, such as 350°→10° in radians,
+                                                // keeps its start and gets 2π added to its end.
                                                 if (arc.StartAngle > arc.EndAngle)
                                                 {
-                                                    end = arc.StartAngle;
-                                                    start = arc.EndAngle;
+                                                    end = arc.EndAngle + 2 * Math.PI;
+                                                    start = arc.StartAngle;
                                                 }
                                                 else
                                                 {
@@ -650,12 +649,12 @@ namespace ObnoRex.CADMonomer
                                                     Arc arc = (Arc) dbj;
                                                     double start;
                                                     double end;
-                                                    // An arc that crosses 0 radians is swapped into its
-                                                    // complementary span, as in GetAxisInfo.
+                                                    // An arc that crosses 0 radians gets 2π added to
+                                                    // its end, as in GetAxisInfo.
                                                     if (arc.StartAngle > arc.EndAngle)
                                                     {
-                                                        end = arc.StartAngle;
-                                                        start = arc.EndAngle;
+                                                        end = arc.EndAngle + 2 * Math.PI;
+                                                        start = arc.StartAngle;
                                                     }
                                                     else
                                                     {
