@@ -12,7 +12,7 @@ namespace Autodesk.Revit.DB
 {
     public class ElementId
     {
-        public ElementId(int id)
+        internal ElementId(int id)
         {
             IntegerValue = id;
         }
@@ -64,7 +64,7 @@ namespace Autodesk.Revit.DB
 
         public ElementId Id { get; }
         public string Name { get; set; }
-        public Category Category { get; set; }
+        public Category Category { get; internal set; }
 
         public virtual GeometryElement get_Geometry(Options options) => null;
 
@@ -81,7 +81,7 @@ namespace Autodesk.Revit.DB
 
     public class Category
     {
-        public Category(string name)
+        internal Category(string name)
         {
             Name = name;
         }
@@ -100,7 +100,7 @@ namespace Autodesk.Revit.DB
             GeometryObject = geometryObject;
         }
 
-        public ElementId ElementId { get; }
+        internal ElementId ElementId { get; }
         internal GeometryObject GeometryObject { get; }
 
         public string ConvertToStableRepresentation(Document document) => ElementId.IntegerValue.ToString(CultureInfo.InvariantCulture);
