@@ -78,8 +78,9 @@ namespace ObnoRex.CADMonomer
                         else
                         {
                             // Consecutive points closer than 0.01 ft are skipped, which keeps
-                            // duplicate vertices from producing zero-length lines.
-                            if (coordinates[i].DistanceTo(coordinates[i + 1]) >= 0.01)
+                            // duplicate vertices from producing zero-length lines; so is the segment
+                            // to a last point that closes the loop.
+                            if (coordinates[i].DistanceTo(coordinates[i + 1]) >= 0.01 && (i + 1 < coordinates.Count - 1 || coordinates[i + 1].DistanceTo(coordinates[0]) >= 0.01))
                             {//两点不是同一点的情况下 生成线
                                 line = Autodesk.Revit.DB.Line.CreateBound(coordinates[i], coordinates[i + 1]);
                             }
@@ -93,11 +94,11 @@ namespace ObnoRex.CADMonomer
                 {
                     XYZ xyzStart = CADLocationCovert(item.Arc.Tessellate().First().MillimetersToFeet(), transform, isUnit);
                     XYZ xyzEnd = CADLocationCovert(item.Arc.Tessellate().Last().MillimetersToFeet(), transform, isUnit);
-                    var radius = item.Arc.Radius;
+                    var radius = CADLocationCovert(item.Arc.Center.MillimetersToFeet(), transform, isUnit).DistanceTo(xyzStart);
                     var cneter = CADLocationCovert(item.Arc.Center.MillimetersToFeet(), transform, isUnit);
                     Autodesk.Revit.DB.Arc arc = null;
                     // Coinciding ends are treated as a full circle in the XY plane at the
-                    // converted centre. Its radius is the value stored on the Arc, unscaled.
+                    // converted centre, through the converted start point.
                     if (xyzStart.DistanceTo(xyzEnd) < 0.01)
                     {
                         //------------------绘制圆

@@ -220,10 +220,10 @@ namespace ObnoRex.CADMonomer
                                             Scale3d scale = nestBlock.ScaleFactors;
 
                                             // The swap of scale X and Y into width and height
-                                            // depends on Rotation. At or above the threshold the
+                                            // depends on Rotation, in radians. At or above 45° the
                                             // block counts as turned, so width is taken from Y and
                                             // height from X.
-                                            if (angle < 45) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
+                                            if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
                                             else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
 
                                             Block_Base block_INM = new Block_Base()
@@ -545,7 +545,7 @@ namespace ObnoRex.CADMonomer
                             double angle = blockEntity.Rotation;
                             Scale3d scale = blockEntity.ScaleFactors;
 
-                            if (angle < 45) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
+                            if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
                             else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
 
                             Block_Base block_INM = new Block_Base()
@@ -568,7 +568,7 @@ namespace ObnoRex.CADMonomer
                         else
                         {
                             //transfrom为叠加的转换矩阵，因为旋转位置变化了，后边的图元会出偏差
-                            Matrix3d tempTransform = blockEntity.BlockTransform * cur_transfrom;
+                            Matrix3d tempTransform = cur_transfrom * blockEntity.BlockTransform;
 
                             //递归调用方法，按块的叠加转换矩阵规整后边需要处理的坐标数据等
                             RecursiveBlockTable(blockEntity, tempTransform, blocks, cADTextTags, cADModels, LayerName);
@@ -649,7 +649,7 @@ namespace ObnoRex.CADMonomer
                                             double angle = nestBlock.Rotation;
                                             Scale3d scale = nestBlock.ScaleFactors;
 
-                                            if (angle < 45) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
+                                            if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
                                             else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
 
                                             blockbaseList.Add(new Block_Base()
@@ -945,7 +945,7 @@ namespace ObnoRex.CADMonomer
                                 double angle = blockEntity.Rotation;
                                 Scale3d scale = blockEntity.ScaleFactors;
 
-                                if (angle < 45) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
+                                if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
                                 else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
 
                                 wdList.Add(new Block_Base()
@@ -966,7 +966,7 @@ namespace ObnoRex.CADMonomer
                             double angle = blockEntity.Rotation;
                             Scale3d scale = blockEntity.ScaleFactors;
 
-                            if (angle < 45) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
+                            if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
                             else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
 
                             wdList.Add(new Block_Base()
@@ -986,7 +986,7 @@ namespace ObnoRex.CADMonomer
                             });
                         }
                         //transfrom为叠加的转换矩阵，因为旋转位置变化了，后边的图元会出偏差
-                        Matrix3d tempTransform = blockEntity.BlockTransform * cur_transfrom;
+                        Matrix3d tempTransform = cur_transfrom * blockEntity.BlockTransform;
 
                         //递归调用方法，重新获得CAD空间内置块中的图元和信息
                         collectionBlocksToCar(blockEntity, tempTransform, wdList, listCADModelsInBlock, cADTextModel_TXTs, LayerNames);

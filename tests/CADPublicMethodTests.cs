@@ -25,21 +25,23 @@ namespace CADMonomer.Tests
         public void ToRvtCurveTurnsModelsIntoRevitCurves()
         {
             string dwg = Write(new[] { "0", "L" }, "", Drawing.Line("L", 0, 0, 1000, 0) + LwPolyline("L", 0, 0, 1000, 0, 1000, 0, 1000, 1000)
-                + Drawing.Arc("L", 0, 0, 1000, 0, 90) + Circle("L", 0, 0, 500));
+                + Drawing.Arc("L", 0, 0, 1000, 0, 90) + Circle("L", 0, 0, 500) + LwPolyline("L", 0, 0, 1000, 0, 1000, 1000, 0, 0));
             CADRead.GetCADEntity(dwg, out var models, new[] { "L" });
             Transform shift = Transform.CreateTranslation(new XYZ(10, 0, 0));
 
             var curves = models[0].CADModels.ToRvtCurve(shift, true);
             var metres = models[0].CADModels.ToRvtCurve(shift, false);
 
-            Assert.Equal(new[] { typeof(Line), typeof(Line), typeof(Line), typeof(Arc), typeof(Arc) }, curves.Select(c => c.GetType()));
+            Assert.Equal(new[] { typeof(Line), typeof(Line), typeof(Line), typeof(Arc), typeof(Arc), typeof(Line), typeof(Line), typeof(Line) }, curves.Select(c => c.GetType()));
             AssertAt(10 + 1000 * Ft, 0, curves[0].GetEndPoint(1));
             AssertAt(10 + 1000 * Ft, 0, curves[2].GetEndPoint(0));
             AssertAt(10 + 1000 * Ft, 1000 * Ft, curves[2].GetEndPoint(1));
             AssertAt(10 + Math.Sqrt(0.5) * 1000 * Ft, Math.Sqrt(0.5) * 1000 * Ft, curves[3].Evaluate(0.5, true));
             AssertAt(10, 0, ((Arc)curves[4]).Center);
             Assert.Equal(500 * Ft, ((Arc)curves[4]).Radius, 6);
+            AssertAt(10, 0, curves[7].GetEndPoint(1));
             AssertAt(10 + 1000 / 0.3048, 0, metres[0].GetEndPoint(1));
+            Assert.Equal(500 / 0.3048, ((Arc)metres[4]).Radius, 6);
         }
 
         [Fact]

@@ -19,19 +19,22 @@ namespace CADMonomer.Tests
         {
             string dwg = Write(new[] { "0", "DOOR", "WALL" },
                 Block("M_Door", Line("0", 0, 0, 900, 0)) + Block("Tag", Circle("0", 0, 0, 100))
-                + Block("Room", Insert("DOOR", "M_Door", 100, 0) + Text("WALL", 10, 0, "inner") + Line("WALL", 0, 0, 1000, 0)),
+                + Block("Room", Insert("DOOR", "M_Door", 100, 0) + Insert("0", "Wing", 100, 0, 1, 1, 90) + Text("WALL", 10, 0, "inner") + Line("WALL", 0, 0, 1000, 0))
+                + Block("Wing", Insert("DOOR", "M_Door", 10, 0, 900, 2100, 90)),
                 Insert("DOOR", "M_Door", 1000, 2000, 900, 2100) + Insert("0", "Tag", 0, 0, 1, 1, 0, "WALL=W1") + Insert("0", "Room", 5000, 0)
                 + Text("WALL", 0, 0, "t") + MText("WALL", 0, 0, "m") + LwPolyline("WALL", 0, 0, 1000, 0, 1000, 1000)
-                + Polyline2d("WALL", 0, 0, 0, 1000) + Line("WALL", 0, 0, 0.5, 0) + Arc("WALL", 0, 0, 1000, 0, 90) + Circle("WALL", 0, 0, 500));
+                + Polyline2d("WALL", 0, 0, 0, 1000) + Line("WALL", 0, 0, 0.5, 0) + Arc("WALL", 0, 0, 1000, 0, 90) + Circle("WALL", 0, 0, 500)
+                + Insert("DOOR", "M_Door", 0, 0, 900, 2100, 90));
 
             CADRead.GetCADEntity(dwg, out var models, new[] { "DOOR", "WALL" });
 
             Assert.Equal(new[] { "DOOR", "WALL" }, models.Select(m => m.LayerName));
             Model door = models[0], wall = models[1];
-            Assert.Equal(new[] { "M_Door 1000,2000 *Model_Space", "M_Door 5100,0 Room" }, door.Block_Bases.Select(Place));
+            Assert.Equal(new[] { "M_Door 1000,2000 *Model_Space", "M_Door 5100,0 Room", "M_Door 5100,10 Wing", "M_Door 0,0 *Model_Space" }, door.Block_Bases.Select(Place));
             Block_Base top = door.Block_Bases[0];
             Assert.Equal((900, 2100, 900, 0.0), (top.wide, top.height, top.Proportion_X, top.Rotation));
             Assert.Equal(2000 * Ft, top.RVTLocation.Y, 6);
+            Assert.All(door.Block_Bases.Skip(2), b => Assert.Equal((2100, 900), (b.wide, b.height)));
             Assert.Equal(5100 * Ft, door.Block_Bases[1].RVTLocation.X, 6);
             Assert.Empty(door.CADModels);
             Assert.Equal("Tag W1", string.Join(";", wall.Block_Bases.Select(b => b.blockName + " " + b.TextString)));
@@ -54,14 +57,14 @@ namespace CADMonomer.Tests
         public void GetAllEntityByModelSpaceToCarGroupsParkingLayers()
         {
             string dwg = Write(new[] { "0", "车位", "车道", "WALL" },
-                Block("P", LwPolyline("车位", 0, 0, 2500, 0, 2500, 5000) + Text("车位", 10, 0, "P1") + Insert("车位", "Q", 10, 0)) + Block("Q", ""),
+                Block("P", LwPolyline("车位", 0, 0, 2500, 0, 2500, 5000) + Text("车位", 10, 0, "P1") + Insert("车位", "Q", 10, 0, 1, 1, 90)) + Block("Q", Text("车位", 5, 0, "Q1")),
                 Insert("车位", "P", 1000, 0) + Line("车道", 0, 0, 1000, 0) + Arc("车道", 0, 0, 1000, 350, 10)
                 + Line("WALL", 0, 0, 1000, 0) + Text("车道", 0, 0, "lane") + Insert("WALL", "P", 0, 9000));
 
             CADRead.GetAllEntityByModelSpaceToCar(dwg, out var groups, out var texts, out var blocks, new[] { "车" });
 
             Assert.Equal(new[] { "P 1000,0 *Model_Space", "Q 1010,0 P", "Q 10,9000 P" }, blocks.Select(Place));
-            Assert.Equal(new[] { "P1 1010", "lane 0", "P1 10" }, texts.Select(t => $"{t.Text} {Math.Round(t.Location.X, 6)}"));
+            Assert.Equal(new[] { "P1 1010", "Q1 1010", "lane 0", "P1 10", "Q1 10" }, texts.Select(t => $"{t.Text} {Math.Round(t.Location.X, 6)}"));
             Assert.Equal(new[] { 1, 1, 1, 1 }, groups.Select(g => g.Count));
             Assert.Equal(1000 * Ft, groups[0][0].CadPolyLine.GetCoordinates()[0].X, 6);
             Assert.Equal(1000 * Ft, groups[2][0].Arc.Evaluate(0.5, true).X, 6);

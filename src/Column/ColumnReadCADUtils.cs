@@ -105,7 +105,7 @@ namespace ObnoRex.CADMonomer.Column
                                 // The child transform is applied first and then the parent
                                 // transform; for example, a child moved by (10,0) inside a parent
                                 // moved by (100,0) ends up at (110,0).
-                                child_cur_transfrom = child_cur_transfrom * cur_transfrom;
+                                child_cur_transfrom = cur_transfrom * child_cur_transfrom;
                             }
                             collectionCurvesByEntity_ARC(child_entity, child_cur_transfrom, LayerNames, listCADModels);
                         }
@@ -290,7 +290,7 @@ namespace ObnoRex.CADMonomer.Column
 
 
                         // Child first, then parent, matching how the position is mapped above.
-                        Matrix3d child_cur_transfrom = child_bk.BlockTransform * cur_transfrom;
+                        Matrix3d child_cur_transfrom = cur_transfrom * child_bk.BlockTransform;
                         collectionBlocks(child_bk, child_cur_transfrom, wdList, LayerNames);
                     }
                 }

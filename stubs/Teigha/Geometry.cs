@@ -80,7 +80,8 @@ namespace Teigha.Geometry
         public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
 
         /// <summary>
-        /// The product applies a first and then b, as this project's callers expect.
+        /// The ordinary matrix product, as in the drawing library: a point transformed by a * b goes
+        /// through b first and then a.
         /// </summary>
         public static Matrix3d operator *(Matrix3d a, Matrix3d b)
         {
@@ -88,7 +89,7 @@ namespace Teigha.Geometry
             for (int i = 0; i < 4; i++)
                 for (int j = 0; j < 4; j++)
                     for (int k = 0; k < 4; k++)
-                        product[4 * i + j] += b[4 * i + k] * a[4 * k + j];
+                        product[4 * i + j] += a[4 * i + k] * b[4 * k + j];
             return new Matrix3d(product);
         }
 
