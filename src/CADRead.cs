@@ -74,7 +74,7 @@ namespace ObnoRex.CADMonomer
                     foreach (GeometryObject item in gelem)
                     {
                         var gi = item as GeometryInstance;
-                        Transform transform = gi.Transform;
+                        Transform transform = gi?.Transform;
 
 
                         if (gi != null)
@@ -171,7 +171,7 @@ namespace ObnoRex.CADMonomer
             // With no layer names the output stays an empty list, and the DWG is never opened.
             if (LayerNames == null || LayerNames.Length == 0) { return; }
 
-            Teigha.Runtime.Services services = new Teigha.Runtime.Services();
+            using Teigha.Runtime.Services services = new Teigha.Runtime.Services();
             // 读取CAD文档
             using (Database database = new Database(false, false))
             {
@@ -280,8 +280,8 @@ namespace ObnoRex.CADMonomer
                     }
                 }
             }
-            // services is disposed only when no exception escapes the database block.
-            services.Dispose();
+            // services is disposed on leaving the method, after the database block, also when an
+            // exception escapes it.
         }
 
         /// <summary>
@@ -605,7 +605,7 @@ namespace ObnoRex.CADMonomer
             cADTextModel_TXTs = new List<CADTextTag>();
             blockbaseList = new List<Block_Base>();
 
-            Teigha.Runtime.Services services = new Teigha.Runtime.Services();
+            using Teigha.Runtime.Services services = new Teigha.Runtime.Services();
             //读取CAD的类
             using (Database database = new Database(false, false))
             {
@@ -694,7 +694,6 @@ namespace ObnoRex.CADMonomer
                     }
                 }
             }
-            services.Dispose();
         }
 
         /// <summary>

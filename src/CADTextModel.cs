@@ -12,7 +12,7 @@ namespace ObnoRex.CADMonomer
 
         /// <summary>
         /// Equality compares Text only, so two labels with equal text at different spots are equal.
-        /// GetHashCode is not overridden to match.
+        /// GetHashCode follows Text to match.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -24,6 +24,11 @@ namespace ObnoRex.CADMonomer
             {
                 return base.Equals(obj);
             }
+        }
+
+        public override int GetHashCode()
+        {
+            return Text == null ? 0 : Text.GetHashCode();
         }
     }
 }

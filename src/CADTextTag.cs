@@ -35,5 +35,10 @@ namespace ObnoRex.CADMonomer
             else
                 return base.Equals(obj);
         }
+
+        public override int GetHashCode()
+        {
+            return Text == null ? 0 : Text.GetHashCode();
+        }
     }
 }

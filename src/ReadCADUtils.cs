@@ -37,9 +37,8 @@ namespace ObnoRex.CADMonomer
             out List<CADGeometryModel> listCADGeomodelsOut)
         {
             // The Teigha runtime services must exist before any Database is created, and are
-            // disposed only after the database is closed. An exception inside the using blocks
-            // skips this Dispose.
-            Services svs = new Services();
+            // disposed only after the database is closed, on leaving the method.
+            using Services svs = new Services();
             List<CADTextModel> cADTextModels = new List<CADTextModel>();
             List<CADGeometryModel> listCADGeomodels = new List<CADGeometryModel>();
             // Passing false, false creates an empty database that is not tied to a template, so
@@ -194,7 +193,6 @@ namespace ObnoRex.CADMonomer
             // them unassigned to the caller.
             listCADGeomodelsOut = listCADGeomodels;
             cADTextModelsOut = cADTextModels;
-            svs.Dispose();
             return cADTextModels;
         }
 
@@ -205,7 +203,7 @@ namespace ObnoRex.CADMonomer
         public void GetWindowInfo(string dwgFile, out List<WDdata> wdList, string blockName, string LayerName,
             bool IsAutomatic)
         {
-            Services svs = new Services();
+            using Services svs = new Services();
             wdList = new List<WDdata>();
 
             using (Database db = new Database(false, false))
@@ -294,8 +292,6 @@ namespace ObnoRex.CADMonomer
                     }
                 }
             }
-
-            svs.Dispose();
         }
 
         /// <summary>
@@ -712,8 +708,8 @@ namespace ObnoRex.CADMonomer
         public void GetAllBlocks(string dwgFile, out List<WDdata> wdList, string blockName = null,
             string LayerName = null)
         {
-            // Services is created first and disposed last. It is skipped if the read throws.
-            Services svs = new Services();
+            // Services is created first and disposed last, also if the read throws.
+            using Services svs = new Services();
             wdList = new List<WDdata>();
 
             using (Database db = new Database(false, false))
@@ -781,8 +777,6 @@ namespace ObnoRex.CADMonomer
                     }
                 }
             }
-
-            svs.Dispose();
         }
     }
 }

@@ -38,8 +38,7 @@ namespace ObnoRex.CADMonomer.Column
         public string Layer { get; set; }
 
         /// <summary>
-        /// GetHashCode is not overridden, so two equal texts can still hash differently in sets and
-        /// dictionaries.
+        /// GetHashCode follows Text too, so equal texts meet in sets and dictionaries.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -52,6 +51,11 @@ namespace ObnoRex.CADMonomer.Column
                 return base.Equals(obj);
             }
 
+        }
+
+        public override int GetHashCode()
+        {
+            return Text == null ? 0 : Text.GetHashCode();
         }
     }
 }

@@ -47,11 +47,9 @@ namespace ObnoRex.CADMonomer.Column
             listCADModels = new List<CADGeometryModel>();
             // The Teigha services object must exist before any database is opened; it is disposed
             // only after the database is closed.
-            Services services = new Services();
+            using Services services = new Services();
             using (Database database = new Database(false, false))
             {
-                // An exception thrown here or below skips the later Dispose of the services
-                // object.
                 database.ReadDwgFile(dwgFile, FileShare.Read, true, "");
 
                 using (Teigha.DatabaseServices.Transaction trans = database.TransactionManager.StartTransaction())
@@ -72,7 +70,6 @@ namespace ObnoRex.CADMonomer.Column
                     }
                 }
             }
-            services.Dispose();
             return listCADModels;
         }
 
@@ -186,7 +183,7 @@ namespace ObnoRex.CADMonomer.Column
         /// <returns></returns>
         public List<ColumnData> GetAllBlocksByBlock(string dwgFile, string[] LayerNames = null)
         {
-            Services services = new Services();
+            using Services services = new Services();
             List<ColumnData> listWD = new List<ColumnData>();
             using (Database database = new Database(false, false))
             {
@@ -234,7 +231,6 @@ namespace ObnoRex.CADMonomer.Column
                     }
                 }
             }
-            services.Dispose();
 
             return listWD;
         }
