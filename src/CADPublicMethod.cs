@@ -95,7 +95,7 @@ namespace ObnoRex.CADMonomer
                     XYZ xyzStart = CADLocationCovert(item.Arc.Tessellate().First().MillimetersToFeet(), transform, isUnit);
                     XYZ xyzEnd = CADLocationCovert(item.Arc.Tessellate().Last().MillimetersToFeet(), transform, isUnit);
                     var radius = CADLocationCovert(item.Arc.Center.MillimetersToFeet(), transform, isUnit).DistanceTo(xyzStart);
-                    var cneter = CADLocationCovert(item.Arc.Center.MillimetersToFeet(), transform, isUnit);
+                    var center = CADLocationCovert(item.Arc.Center.MillimetersToFeet(), transform, isUnit);
                     Autodesk.Revit.DB.Arc arc = null;
                     // Coinciding ends are treated as a full circle in the XY plane at the
                     // converted centre, through the converted start point.
@@ -104,7 +104,7 @@ namespace ObnoRex.CADMonomer
                         //------------------绘制圆
                         Autodesk.Revit.DB.Plane plane = null;
                         //创建面
-                        plane = Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(XYZ.BasisZ, cneter);
+                        plane = Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(XYZ.BasisZ, center);
                         //创建圆
                         arc = Autodesk.Revit.DB.Arc.Create(plane, radius, 0, 2 * Math.PI);
 
@@ -143,14 +143,14 @@ namespace ObnoRex.CADMonomer
         {
             if (line == null)
                 return null;
-            var line2 = line.CreateTransformed(transform) as Autodesk.Revit.DB.Line;
+            var transformedLine = line.CreateTransformed(transform) as Autodesk.Revit.DB.Line;
             // A line that collapses to within 0.0001 ft after transforming yields null, so callers
             // must check the result.
-            if (line2.GetEndPoint(0).IsAlmostEqualTo(line2.GetEndPoint(1), 0.0001))
+            if (transformedLine.GetEndPoint(0).IsAlmostEqualTo(transformedLine.GetEndPoint(1), 0.0001))
             {
                 return null;
             }
-            return line2;
+            return transformedLine;
         }
         /// <summary>
         /// 转换CAD中的圆弧至CircularArc3d类型的弧

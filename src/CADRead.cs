@@ -215,7 +215,7 @@ namespace ObnoRex.CADMonomer
                                         //如果拓扑或者嵌套的图层没有要分割的图层，或者，需要查看嵌套块的属性是否是需要的块。
                                         if (item.Equals(nestBlock.Layer) | isAttributeBlock)
                                         {
-                                            double ExitBlockWide, ExitBlockHeight;
+                                            double blockWide, blockHeight;
                                             double angle = nestBlock.Rotation;
                                             Scale3d scale = nestBlock.ScaleFactors;
 
@@ -223,14 +223,14 @@ namespace ObnoRex.CADMonomer
                                             // depends on Rotation, in radians. At or above 45° the
                                             // block counts as turned, so width is taken from Y and
                                             // height from X.
-                                            if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
-                                            else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
+                                            if (angle < Math.PI / 4) { blockWide = Math.Abs(scale.X); blockHeight = Math.Abs(scale.Y); }
+                                            else { blockWide = Math.Abs(scale.Y); blockHeight = Math.Abs(scale.X); }
 
-                                            Block_Base block_INM = new Block_Base()
+                                            Block_Base blockBase = new Block_Base()
                                             {
                                                 Rotation = angle,
-                                                wide = ExitBlockWide,
-                                                height = ExitBlockHeight,
+                                                wide = blockWide,
+                                                height = blockHeight,
                                                 blockName = nestBlock.Name,
                                                 layerName = nestBlock.Layer,
                                                 parentName = nestBlock.BlockName,
@@ -241,14 +241,14 @@ namespace ObnoRex.CADMonomer
                                             };
                                             // location keeps raw DWG coordinates with Z set to 0,
                                             // while RVTLocation holds the converted model point.
-                                            block_INM.location = new Block_XYZ(nestBlock.Position.X, nestBlock.Position.Y, 0);
-                                            block_INM.RVTLocation = CADPublicMethod.ConverCADPointToRevitPoint(nestBlock.Position);
+                                            blockBase.location = new Block_XYZ(nestBlock.Position.X, nestBlock.Position.Y, 0);
+                                            blockBase.RVTLocation = CADPublicMethod.ConverCADPointToRevitPoint(nestBlock.Position);
                                             if (value != null)
                                             {
-                                                block_INM.TextString = value;
+                                                blockBase.TextString = value;
                                             }
                                             ;
-                                            blocks.Add(block_INM);
+                                            blocks.Add(blockBase);
                                         }
                                         else
                                         {
@@ -379,12 +379,12 @@ namespace ObnoRex.CADMonomer
                     List<double> doubles = new List<double>();
                     foreach (ObjectId objId in line2dObj2)
                     {
-                        Vertex2d vecAtId = (Vertex2d)objId.GetObject(OpenMode.ForRead);
+                        Vertex2d vertex = (Vertex2d)objId.GetObject(OpenMode.ForRead);
 
                         // Bulge values are gathered but not passed to PolyLine.Create, so the
                         // result holds straight segments through the vertex positions only.
-                        doubles.Add(vecAtId.Bulge);
-                        point3DCollection.Add(line2dObj2.VertexPosition(vecAtId));
+                        doubles.Add(vertex.Bulge);
+                        point3DCollection.Add(line2dObj2.VertexPosition(vertex));
                     }
                     //公制转英制
                     List<XYZ> points2d = new List<XYZ>();
@@ -407,11 +407,11 @@ namespace ObnoRex.CADMonomer
                 //判断图元是不是线
                 case "AcDbLine":
                     Line lineObj = (Line)tempEntity;
-                    LineSegment3d tmpArc = new LineSegment3d(lineObj.StartPoint, lineObj.EndPoint);
+                    LineSegment3d lineSegment = new LineSegment3d(lineObj.StartPoint, lineObj.EndPoint);
                     if (cur_transfrom != transfromZero)
                     {
                         //根据块的嵌套关系转换空间点
-                        tmpArc.TransformBy(cur_transfrom);
+                        lineSegment.TransformBy(cur_transfrom);
                     }
                     double sX = 0;
                     double sY = 0;
@@ -422,9 +422,9 @@ namespace ObnoRex.CADMonomer
                     Point3d startPoint = new Point3d();
                     Point3d endPoint = new Point3d();
                     // 计算Line的StartPoint和EndPoint
-                    if (tmpArc is LinearEntity3d)
+                    if (lineSegment is LinearEntity3d)
                     {
-                        var line = tmpArc as LinearEntity3d;
+                        var line = lineSegment as LinearEntity3d;
                         sX = line.StartPoint.X;
                         sY = line.StartPoint.Y;
                         sZ = line.StartPoint.Z;
@@ -455,34 +455,34 @@ namespace ObnoRex.CADMonomer
                     Arc arcObj = (Arc)tempEntity;//dwg的圆弧
                     if (cur_transfrom != transfromZero) arcObj = arcObj.GetTransformedCopy(cur_transfrom) as Arc;
                     Curve3d Tarc3d = CADPublicMethod.ConvertDbArc2GeoArc3d(arcObj);
-                    double endAngle;
+                    double stAngle;
                     // The DWG start angle becomes the Revit start parameter and the end angle the
                     // end; an end below the start (an arc crossing 0) gets 2π added.
-                    double stAngle;//dwg和Revit的圆弧较小角度和较大角度是相反的。
+                    double endAngle;
                     // Example: StartAngle 3.0 and EndAngle 1.0 give Arc.Create(..., 3.0, 1.0 + 2π).
-                    if (arcObj.StartAngle > arcObj.EndAngle) { stAngle = arcObj.EndAngle + 2 * Math.PI; endAngle = arcObj.StartAngle; }
-                    else { stAngle = arcObj.EndAngle; endAngle = arcObj.StartAngle; }
+                    if (arcObj.StartAngle > arcObj.EndAngle) { endAngle = arcObj.EndAngle + 2 * Math.PI; stAngle = arcObj.StartAngle; }
+                    else { endAngle = arcObj.EndAngle; stAngle = arcObj.StartAngle; }
 
-                    Autodesk.Revit.DB.Arc line2 = Autodesk.Revit.DB.Arc.Create(
+                    Autodesk.Revit.DB.Arc revitArc = Autodesk.Revit.DB.Arc.Create(
                         Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(
                         CADPublicMethod.ConverCADPointToRevitPoint(new Point3d(arcObj.Normal.X, arcObj.Normal.Y, arcObj.Normal.Z)),
                         CADPublicMethod.ConverCADPointToRevitPoint(arcObj.Center)),
-                        CADPublicMethod.MillimetersToUnits(arcObj.Radius), endAngle, stAngle);
-                    cADModels.Add(new CADModel { Arc = line2, LayerName = arcObj.Layer });
+                        CADPublicMethod.MillimetersToUnits(arcObj.Radius), stAngle, endAngle);
+                    cADModels.Add(new CADModel { Arc = revitArc, LayerName = arcObj.Layer });
 
                     break;
 
                 case "AcDbCircle":
                     Circle circleObj = (Circle)tempEntity;//dwg的画圆
                     if (cur_transfrom != transfromZero) circleObj = circleObj.GetTransformedCopy(cur_transfrom) as Circle;
-                    Autodesk.Revit.DB.Arc line3 = null;
+                    Autodesk.Revit.DB.Arc revitCircle = null;
 
-                    line3 = Autodesk.Revit.DB.Arc.Create(
+                    revitCircle = Autodesk.Revit.DB.Arc.Create(
                         Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(
                         CADPublicMethod.ConverCADPointToRevitPoint(new Point3d(circleObj.Normal.X, circleObj.Normal.Y, circleObj.Normal.Z)),
                         CADPublicMethod.ConverCADPointToRevitPoint(circleObj.Center)),
                         CADPublicMethod.MillimetersToUnits(circleObj.Radius), 0, 2 * Math.PI);
-                    cADModels.Add(new CADModel { Arc = line3, LayerName = circleObj.Layer });
+                    cADModels.Add(new CADModel { Arc = revitCircle, LayerName = circleObj.Layer });
 
                     break;
 
@@ -541,29 +541,29 @@ namespace ObnoRex.CADMonomer
                         //如果拓扑或者嵌套的图层没有要分割的图层，或者，需要查看嵌套块的属性是否是需要的块。
                         if (LayerName.Equals(blockEntity.Layer) | isAttributeBlock)
                         {
-                            double ExitBlockWide = 0, ExitBlockHeight = 0;
+                            double blockWide = 0, blockHeight = 0;
                             double angle = blockEntity.Rotation;
                             Scale3d scale = blockEntity.ScaleFactors;
 
-                            if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
-                            else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
+                            if (angle < Math.PI / 4) { blockWide = Math.Abs(scale.X); blockHeight = Math.Abs(scale.Y); }
+                            else { blockWide = Math.Abs(scale.Y); blockHeight = Math.Abs(scale.X); }
 
-                            Block_Base block_INM = new Block_Base()
+                            Block_Base blockBase = new Block_Base()
                             {
                                 Rotation = angle,
                                 location = new Block_XYZ(position.X, position.Y, 0),
                                 RVTLocation = CADPublicMethod.ConverCADPointToRevitPoint(position),
-                                wide = ExitBlockWide,
-                                height = ExitBlockHeight,
+                                wide = blockWide,
+                                height = blockHeight,
                                 blockName = blockEntity.Name,
                                 layerName = blockEntity.Layer,
                                 parentName = blockEntity.BlockName,
                             };
                             if (value != null)
                             {
-                                block_INM.TextString = value;
+                                blockBase.TextString = value;
                             }
-                            blocks.Add(block_INM);
+                            blocks.Add(blockBase);
                         }
                         else
                         {
@@ -645,20 +645,20 @@ namespace ObnoRex.CADMonomer
                                         }
                                         if (LayerNames.Contains(tempEntityLayerName))
                                         {
-                                            double ExitBlockWide = 0, ExitBlockHeight = 0;
+                                            double blockWide = 0, blockHeight = 0;
                                             double angle = nestBlock.Rotation;
                                             Scale3d scale = nestBlock.ScaleFactors;
 
-                                            if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
-                                            else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
+                                            if (angle < Math.PI / 4) { blockWide = Math.Abs(scale.X); blockHeight = Math.Abs(scale.Y); }
+                                            else { blockWide = Math.Abs(scale.Y); blockHeight = Math.Abs(scale.X); }
 
                                             blockbaseList.Add(new Block_Base()
                                             {
                                                 Rotation = angle,
                                                 location = new Block_XYZ(nestBlock.Position.X, nestBlock.Position.Y, 0),
                                                 RVTLocation = CADPublicMethod.ConverCADPointToRevitPoint(nestBlock.Position),
-                                                wide = ExitBlockWide,
-                                                height = ExitBlockHeight,
+                                                wide = blockWide,
+                                                height = blockHeight,
                                                 blockName = nestBlock.Name,
                                                 layerName = nestBlock.Layer,
                                                 parentName = nestBlock.BlockName,
@@ -790,10 +790,10 @@ namespace ObnoRex.CADMonomer
                     List<double> doubles = new List<double>();
                     foreach (ObjectId objId in polyObj_2)
                     {
-                        Vertex2d vecAtId = (Vertex2d)objId.GetObject(OpenMode.ForRead);
+                        Vertex2d vertex = (Vertex2d)objId.GetObject(OpenMode.ForRead);
 
-                        doubles.Add(vecAtId.Bulge);
-                        point3DCollection_2.Add(polyObj_2.VertexPosition(vecAtId));
+                        doubles.Add(vertex.Bulge);
+                        point3DCollection_2.Add(polyObj_2.VertexPosition(vertex));
                     }
                     //公制转英制
                     List<XYZ> points2d = new List<XYZ>();
@@ -812,11 +812,11 @@ namespace ObnoRex.CADMonomer
                 //判断图元是不是线
                 case "AcDbLine":
                     Line lineObj = (Line)tempEntity;
-                    LineSegment3d tmpArc = new LineSegment3d(lineObj.StartPoint, lineObj.EndPoint);
+                    LineSegment3d lineSegment = new LineSegment3d(lineObj.StartPoint, lineObj.EndPoint);
                     if (cur_transfrom != transfromZero)
                     {
                         //根据块的嵌套关系转换空间点
-                        tmpArc.TransformBy(cur_transfrom);
+                        lineSegment.TransformBy(cur_transfrom);
                     }
 
                     double sX = 0;
@@ -828,9 +828,9 @@ namespace ObnoRex.CADMonomer
                     Point3d startPoint = new Point3d();
                     Point3d endPoint = new Point3d();
                     // 计算Line的StartPoint和EndPoint
-                    if (tmpArc is LinearEntity3d)
+                    if (lineSegment is LinearEntity3d)
                     {
-                        var line = tmpArc as LinearEntity3d;
+                        var line = lineSegment as LinearEntity3d;
                         sX = line.StartPoint.X;
                         sY = line.StartPoint.Y;
                         sZ = line.StartPoint.Z;
@@ -860,35 +860,35 @@ namespace ObnoRex.CADMonomer
                     if (cur_transfrom != transfromZero) arcObj = arcObj.GetTransformedCopy(cur_transfrom) as Arc;
                     Curve3d Tarc3d = CADPublicMethod.ConvertDbArc2GeoArc3d(arcObj);
 
+                    double stAngle;
                     double endAngle;
-                    double stAngle;//dwg和Revit的圆弧较小角度和较大角度是相反的。
                     // The same ordering as in CollectionRXClass is used, so Arc.Create receives
                     // the start angle first and an end angle above it.
-                    if (arcObj.StartAngle > arcObj.EndAngle) { stAngle = arcObj.EndAngle + 2 * Math.PI; endAngle = arcObj.StartAngle; }
-                    else { stAngle = arcObj.EndAngle; endAngle = arcObj.StartAngle; }
+                    if (arcObj.StartAngle > arcObj.EndAngle) { endAngle = arcObj.EndAngle + 2 * Math.PI; stAngle = arcObj.StartAngle; }
+                    else { endAngle = arcObj.EndAngle; stAngle = arcObj.StartAngle; }
 
-                    Autodesk.Revit.DB.Arc line2 = Autodesk.Revit.DB.Arc.Create(
+                    Autodesk.Revit.DB.Arc revitArc = Autodesk.Revit.DB.Arc.Create(
                         Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(
                         CADPublicMethod.ConverCADPointToRevitPoint(new Point3d(arcObj.Normal.X, arcObj.Normal.Y, arcObj.Normal.Z)),
                         CADPublicMethod.ConverCADPointToRevitPoint(arcObj.Center)),
-                        CADPublicMethod.MillimetersToUnits(arcObj.Radius), endAngle, stAngle);
+                        CADPublicMethod.MillimetersToUnits(arcObj.Radius), stAngle, endAngle);
 
-                    listCADModels.Add(new CADModel { Arc = line2, LayerName = arcObj.Layer });
+                    listCADModels.Add(new CADModel { Arc = revitArc, LayerName = arcObj.Layer });
                     break;
 
                 case "AcDbCircle":
                     Circle circleObj = (Circle)tempEntity;//dwg的画圆
                     if (cur_transfrom != transfromZero) circleObj = circleObj.GetTransformedCopy(cur_transfrom) as Circle;
-                    Autodesk.Revit.DB.Arc line3 = null;
+                    Autodesk.Revit.DB.Arc revitCircle = null;
 
-                    line3 = Autodesk.Revit.DB.Arc.Create(
+                    revitCircle = Autodesk.Revit.DB.Arc.Create(
                         Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(
                         CADPublicMethod.ConverCADPointToRevitPoint(new Point3d(circleObj.Normal.X, circleObj.Normal.Y, circleObj.Normal.Z)),
                         CADPublicMethod.ConverCADPointToRevitPoint(circleObj.Center)),
                         CADPublicMethod.MillimetersToUnits(circleObj.Radius), 0, 2 * Math.PI);
 
 
-                    listCADModels.Add(new CADModel { Arc = line3, LayerName = circleObj.Layer });
+                    listCADModels.Add(new CADModel { Arc = revitCircle, LayerName = circleObj.Layer });
                     break;
 
                 default:
@@ -940,19 +940,19 @@ namespace ObnoRex.CADMonomer
 
                             if (LayerNames.Contains(tempEntityLayerName))
                             {
-                                double ExitBlockWide = 0, ExitBlockHeight = 0;
+                                double blockWide = 0, blockHeight = 0;
                                 double angle = blockEntity.Rotation;
                                 Scale3d scale = blockEntity.ScaleFactors;
 
-                                if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
-                                else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
+                                if (angle < Math.PI / 4) { blockWide = Math.Abs(scale.X); blockHeight = Math.Abs(scale.Y); }
+                                else { blockWide = Math.Abs(scale.Y); blockHeight = Math.Abs(scale.X); }
 
                                 wdList.Add(new Block_Base()
                                 {
                                     Rotation = angle,
                                     location = new Block_XYZ(position.X, position.Y, 0),
-                                    wide = ExitBlockWide,
-                                    height = ExitBlockHeight,
+                                    wide = blockWide,
+                                    height = blockHeight,
                                     blockName = blockEntity.Name,
                                     layerName = blockEntity.Layer,
                                     parentName = blockEntity.BlockName,
@@ -961,20 +961,20 @@ namespace ObnoRex.CADMonomer
                         }
                         else
                         {
-                            double ExitBlockWide = 0, ExitBlockHeight = 0;
+                            double blockWide = 0, blockHeight = 0;
                             double angle = blockEntity.Rotation;
                             Scale3d scale = blockEntity.ScaleFactors;
 
-                            if (angle < Math.PI / 4) { ExitBlockWide = Math.Abs(scale.X); ExitBlockHeight = Math.Abs(scale.Y); }
-                            else { ExitBlockWide = Math.Abs(scale.Y); ExitBlockHeight = Math.Abs(scale.X); }
+                            if (angle < Math.PI / 4) { blockWide = Math.Abs(scale.X); blockHeight = Math.Abs(scale.Y); }
+                            else { blockWide = Math.Abs(scale.Y); blockHeight = Math.Abs(scale.X); }
 
                             wdList.Add(new Block_Base()
                             {
                                 Rotation = angle,
                                 location = new Block_XYZ(position.X, position.Y, 0),
                                 RVTLocation = new XYZ(position.X / 304.8, position.Y / 304.8, 0),
-                                wide = ExitBlockWide,
-                                height = ExitBlockHeight,
+                                wide = blockWide,
+                                height = blockHeight,
                                 blockName = blockEntity.Name,
                                 layerName = blockEntity.Layer,
                                 parentName = blockEntity.BlockName,

@@ -89,13 +89,13 @@ namespace ObnoRex.CADMonomer
                                             // and layer kept are those of the last attribute.
                                             while (ien.MoveNext())
                                             {
-                                                ObjectId AttId = (ObjectId) ien.Current;
-                                                AttributeReference Att =
-                                                    trans.GetObject(AttId, OpenMode.ForRead, false, true) as
+                                                ObjectId attributeId = (ObjectId) ien.Current;
+                                                AttributeReference attribute =
+                                                    trans.GetObject(attributeId, OpenMode.ForRead, false, true) as
                                                         AttributeReference;
-                                                strAttriValue += Att.TextString;
-                                                textModel.Angel = Att.Rotation;
-                                                textModel.Layer = Att.Layer;
+                                                strAttriValue += attribute.TextString;
+                                                textModel.Angel = attribute.Rotation;
+                                                textModel.Layer = attribute.Layer;
                                             }
 
                                             textModel.Text = strAttriValue;
@@ -254,20 +254,20 @@ namespace ObnoRex.CADMonomer
                                         XYZ xyz = ConverCADPointToRevitPoint(br.Position);
                                         if (IsAutomatic == true)
                                         {
-                                            string CadblockName = "";
+                                            string cadBlockName = "";
                                             // Only the first 9 characters are compared, so block
                                             // names that share that prefix all match. A shorter
                                             // name is used whole.
                                             if (blockName.Length > 9)
                                             {
-                                                CadblockName = blockName.Substring(0, 9);
+                                                cadBlockName = blockName.Substring(0, 9);
                                             }
                                             else
                                             {
-                                                CadblockName = blockName;
+                                                cadBlockName = blockName;
                                             }
 
-                                            if (br.Name.Contains(CadblockName))
+                                            if (br.Name.Contains(cadBlockName))
                                             {
                                                 WDdata data = new WDdata
                                                     {location = xyz, wide = wide, blockName = br.Name, Rotation = rotation};
@@ -421,21 +421,21 @@ namespace ObnoRex.CADMonomer
                                                     XYZ xyz = ConverCADPointToRevitPoint(br.Position);
 
 
-                                                    string CadblockName = "";
+                                                    string cadBlockName = "";
                                                     // For names longer than 7 characters, 6 characters
                                                     // are taken starting at index 1. For example,
                                                     // "XAXIS_NO1" gives "AXIS_N". Shorter names are
                                                     // matched whole.
                                                     if (blockName.Length > 7)
                                                     {
-                                                        CadblockName = blockName.Substring(1, 6);
+                                                        cadBlockName = blockName.Substring(1, 6);
                                                     }
                                                     else
                                                     {
-                                                        CadblockName = blockName;
+                                                        cadBlockName = blockName;
                                                     }
 
-                                                    if (br.Name.Contains(CadblockName))
+                                                    if (br.Name.Contains(cadBlockName))
                                                     {
                                                         cadTextModel.Location = xyz;
                                                         cADTextModels.Add(cadTextModel);

@@ -30,10 +30,10 @@ namespace ObnoRex.CADMonomer.Column
         /// </summary>
         private static CircularArc3d ConvertDbArc2GeoArc3d(Teigha.DatabaseServices.Arc arc)
         {
-            CircularArc3d tempCircuaArc = null;
+            CircularArc3d circularArc = null;
             Point3d point3d = arc.GetPointAtParameter((arc.StartParam + arc.EndParam) / 2);
-            tempCircuaArc = new CircularArc3d(arc.EndPoint, point3d, arc.StartPoint);
-            return tempCircuaArc;
+            circularArc = new CircularArc3d(arc.EndPoint, point3d, arc.StartPoint);
+            return circularArc;
 
         }
 
@@ -145,12 +145,12 @@ namespace ObnoRex.CADMonomer.Column
                         cadArc = cadArc.GetTransformedCopy(cur_transfrom) as Teigha.DatabaseServices.Arc;
                     Teigha.Geometry.Curve3d curveConverted = ConvertDbArc2GeoArc3d(cadArc);
 
-                    Autodesk.Revit.DB.XYZ xYZ = new Autodesk.Revit.DB.XYZ(curveConverted.StartPoint.X, curveConverted.StartPoint.Y, curveConverted.StartPoint.Z);
-                    Autodesk.Revit.DB.XYZ xYZ1 = new Autodesk.Revit.DB.XYZ(curveConverted.EndPoint.X, curveConverted.EndPoint.Y, curveConverted.EndPoint.Z);
+                    Autodesk.Revit.DB.XYZ startPoint = new Autodesk.Revit.DB.XYZ(curveConverted.StartPoint.X, curveConverted.StartPoint.Y, curveConverted.StartPoint.Z);
+                    Autodesk.Revit.DB.XYZ endPoint = new Autodesk.Revit.DB.XYZ(curveConverted.EndPoint.X, curveConverted.EndPoint.Y, curveConverted.EndPoint.Z);
                     // Only the ends are kept; the bulge is dropped. Coordinates stay in drawing
                     // units with no millimetre conversion. A zero-length arc makes CreateBound
                     // throw.
-                    Curve line = Autodesk.Revit.DB.Line.CreateBound(xYZ, xYZ1);  //这种方式是直线状态
+                    Curve line = Autodesk.Revit.DB.Line.CreateBound(startPoint, endPoint);  //这种方式是直线状态
 
                     listCADModels.Add(new CADGeometryModel { CadCurve = line, LayerName = cadArc.Layer });
 
