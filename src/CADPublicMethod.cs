@@ -159,14 +159,11 @@ namespace ObnoRex.CADMonomer
         /// <returns>CircularArc3d类型的弧</returns>
         public static CircularArc3d ConvertDbArc2GeoArc3d(Teigha.DatabaseServices.Arc arc)
         {
-            CircularArc3d cirArc = null;
-            bool reverse = true;
             //获取圆弧的中点
             Point3d midPt = arc.GetPointAtParameter((arc.StartParam + arc.EndParam) / 2);
             //因为CATIA命令绘制圆弧时指的点与CAD中DbArc定义的起点和终点是相反的
             //所以需反向使用startPt及endPt。
-            cirArc = new CircularArc3d(arc.EndPoint, midPt, arc.StartPoint);
-            return cirArc;
+            return new CircularArc3d(arc.EndPoint, midPt, arc.StartPoint);
         }
         /// <summary>
         /// 将毫米转化为feet
@@ -186,7 +183,7 @@ namespace ObnoRex.CADMonomer
         public static double FootsToUnits(this Double value)
         {
             // For example, 1.0 ft gives 304.8 mm.
-            return UnitUtils.Convert(value, DisplayUnitType.DUT_DECIMAL_FEET, DisplayUnitType.DUT_MILLIMETERS); ;
+            return UnitUtils.Convert(value, DisplayUnitType.DUT_DECIMAL_FEET, DisplayUnitType.DUT_MILLIMETERS);
         }
         /// <summary>
         /// 将CAD点转化为Revit点  CAD中的毫米数据转化为RVT中的feet数据
@@ -214,10 +211,9 @@ namespace ObnoRex.CADMonomer
         /// <returns></returns>
         public static double GetAngleToArc(Autodesk.Revit.DB.Arc arc)
         {
-            double angle = 0;
             // Swept angle in degrees, found as the fraction of the full circumference times 360. A
             // quarter circle of radius 1 (length π/2) gives 90.
-            angle = Math.Round(360 * arc.Length / (2 * System.Math.PI * arc.Radius), 4);
+            double angle = Math.Round(360 * arc.Length / (2 * Math.PI * arc.Radius), 4);
             return angle;
         }
         /// <summary>
@@ -239,9 +235,7 @@ namespace ObnoRex.CADMonomer
                       select trans.GetObject(oid, OpenMode.ForRead) as AttributeReference;
             if (ids != null && ids.Count() != 0)
             {
-                // AttributeReference derives from DBText, so the cast yields the first matching
-                // attribute's text.
-                textString = (ids.First() as DBText).TextString;
+                textString = ids.First().TextString;
                 return true;
             }
             return false;

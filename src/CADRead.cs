@@ -33,9 +33,7 @@ namespace ObnoRex.CADMonomer
             CADLinkType link = revitDoc.GetElement(cadLinkTypeID) as CADLinkType;
             // This returns the linked DWG's absolute path in user-visible form, for passing to the
             // reader below.
-            string linkTypePath = ModelPathUtils.ConvertModelPathToUserVisiblePath(link.GetExternalFileReference().GetAbsolutePath());
-
-            return linkTypePath;
+            return ModelPathUtils.ConvertModelPathToUserVisiblePath(link.GetExternalFileReference().GetAbsolutePath());
         }
 
         //根据选择的CAD块获取CAD块名称
@@ -137,7 +135,6 @@ namespace ObnoRex.CADMonomer
         //根据选择的CAD块获取CAD块名称
         public static string CADBlockName(Document Doc, Reference reference, string block)
         {
-            string CADBlockName = null;
             // A null result has already shown one message in GetCADDwg when the element was not a
             // CAD import. Here a second message names the expected block.
             GeometryInstance CurrentGI = CADRead.GetCADDwg(Doc, reference);
@@ -146,8 +143,7 @@ namespace ObnoRex.CADMonomer
                 TaskDialog.Show("晴川提示", "拾取有误,检查拾取是否是" + block + "块。");
                 return null;
             }
-            CADBlockName = CADRead.GetCADBlockName(Doc, CurrentGI);
-            return CADBlockName;
+            return CADRead.GetCADBlockName(Doc, CurrentGI);
         }
 
         //根据选择的CAD块获取CAD块名称
@@ -388,11 +384,9 @@ namespace ObnoRex.CADMonomer
                     }
                     //公制转英制
                     List<XYZ> points2d = new List<XYZ>();
-                    XYZ vecforpoint;
                     foreach (Point3d item2 in point3DCollection)
                     {
-                        vecforpoint = CADPublicMethod.ConverCADPointToRevitPoint(item2);
-                        points2d.Add(vecforpoint);
+                        points2d.Add(CADPublicMethod.ConverCADPointToRevitPoint(item2));
                     }
 
                     PolyLine polyLine2d = PolyLine.Create(points2d);
@@ -413,26 +407,14 @@ namespace ObnoRex.CADMonomer
                         //根据块的嵌套关系转换空间点
                         lineSegment.TransformBy(cur_transfrom);
                     }
-                    double sX = 0;
-                    double sY = 0;
-                    double sZ = 0;
-                    double eX = 0;
-                    double eY = 0;
-                    double eZ = 0;
                     Point3d startPoint = new Point3d();
                     Point3d endPoint = new Point3d();
                     // 计算Line的StartPoint和EndPoint
                     if (lineSegment is LinearEntity3d)
                     {
                         var line = lineSegment as LinearEntity3d;
-                        sX = line.StartPoint.X;
-                        sY = line.StartPoint.Y;
-                        sZ = line.StartPoint.Z;
-                        startPoint = new Point3d(sX, sY, sZ);
-                        eX = line.EndPoint.X;
-                        eY = line.EndPoint.Y;
-                        eZ = line.EndPoint.Z;
-                        endPoint = new Point3d(eX, eY, eZ);
+                        startPoint = line.StartPoint;
+                        endPoint = line.EndPoint;
                     }
                     Autodesk.Revit.DB.Line line1 = null;
                     var lineLength = CADPublicMethod.ConverCADPointToRevitPoint(startPoint).DistanceTo(CADPublicMethod.ConverCADPointToRevitPoint(endPoint));
@@ -475,9 +457,7 @@ namespace ObnoRex.CADMonomer
                 case "AcDbCircle":
                     Circle circleObj = (Circle)tempEntity;//dwg的画圆
                     if (cur_transfrom != transfromZero) circleObj = circleObj.GetTransformedCopy(cur_transfrom) as Circle;
-                    Autodesk.Revit.DB.Arc revitCircle = null;
-
-                    revitCircle = Autodesk.Revit.DB.Arc.Create(
+                    Autodesk.Revit.DB.Arc revitCircle = Autodesk.Revit.DB.Arc.Create(
                         Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(
                         CADPublicMethod.ConverCADPointToRevitPoint(new Point3d(circleObj.Normal.X, circleObj.Normal.Y, circleObj.Normal.Z)),
                         CADPublicMethod.ConverCADPointToRevitPoint(circleObj.Center)),
@@ -797,11 +777,9 @@ namespace ObnoRex.CADMonomer
                     }
                     //公制转英制
                     List<XYZ> points2d = new List<XYZ>();
-                    XYZ vecforpoint;
                     foreach (Point3d item2 in point3DCollection_2)
                     {
-                        vecforpoint = CADPublicMethod.ConverCADPointToRevitPoint(item2);
-                        points2d.Add(vecforpoint);
+                        points2d.Add(CADPublicMethod.ConverCADPointToRevitPoint(item2));
                     }
                     PolyLine polyline_2 = PolyLine.Create(points2d);
 
@@ -819,26 +797,14 @@ namespace ObnoRex.CADMonomer
                         lineSegment.TransformBy(cur_transfrom);
                     }
 
-                    double sX = 0;
-                    double sY = 0;
-                    double sZ = 0;
-                    double eX = 0;
-                    double eY = 0;
-                    double eZ = 0;
                     Point3d startPoint = new Point3d();
                     Point3d endPoint = new Point3d();
                     // 计算Line的StartPoint和EndPoint
                     if (lineSegment is LinearEntity3d)
                     {
                         var line = lineSegment as LinearEntity3d;
-                        sX = line.StartPoint.X;
-                        sY = line.StartPoint.Y;
-                        sZ = line.StartPoint.Z;
-                        startPoint = new Point3d(sX, sY, sZ);
-                        eX = line.EndPoint.X;
-                        eY = line.EndPoint.Y;
-                        eZ = line.EndPoint.Z;
-                        endPoint = new Point3d(eX, eY, eZ);
+                        startPoint = line.StartPoint;
+                        endPoint = line.EndPoint;
                     }
                     Autodesk.Revit.DB.Line line1 = null;
                     var lineLength = CADPublicMethod.ConverCADPointToRevitPoint(startPoint).DistanceTo(CADPublicMethod.ConverCADPointToRevitPoint(endPoint));
@@ -879,9 +845,7 @@ namespace ObnoRex.CADMonomer
                 case "AcDbCircle":
                     Circle circleObj = (Circle)tempEntity;//dwg的画圆
                     if (cur_transfrom != transfromZero) circleObj = circleObj.GetTransformedCopy(cur_transfrom) as Circle;
-                    Autodesk.Revit.DB.Arc revitCircle = null;
-
-                    revitCircle = Autodesk.Revit.DB.Arc.Create(
+                    Autodesk.Revit.DB.Arc revitCircle = Autodesk.Revit.DB.Arc.Create(
                         Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(
                         CADPublicMethod.ConverCADPointToRevitPoint(new Point3d(circleObj.Normal.X, circleObj.Normal.Y, circleObj.Normal.Z)),
                         CADPublicMethod.ConverCADPointToRevitPoint(circleObj.Center)),

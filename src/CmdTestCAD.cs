@@ -105,18 +105,15 @@ namespace ObnoRex.CADMonomer
         {
             XYZ p = transform.OfPoint(line.GetEndPoint(0));
             XYZ q = transform.OfPoint(line.GetEndPoint(1));
-            Autodesk.Revit.DB.Line newLine = Autodesk.Revit.DB.Line.CreateBound(p, q);
-            return newLine;
+            return Autodesk.Revit.DB.Line.CreateBound(p, q);
         }
         private Autodesk.Revit.DB.Line createXLine(double startX, double endX, double yPoint)
         {
-            Autodesk.Revit.DB.Line line = Line.CreateBound(new XYZ(startX, yPoint, 0), new XYZ(endX, yPoint, 0));
-            return line;
+            return Line.CreateBound(new XYZ(startX, yPoint, 0), new XYZ(endX, yPoint, 0));
         }
         private Autodesk.Revit.DB.Line createYLine(double startY, double endY, double xPoint)
         {
-            Autodesk.Revit.DB.Line line = Line.CreateBound(new XYZ(xPoint, startY, 0), new XYZ(xPoint, endY, 0));
-            return line;
+            return Line.CreateBound(new XYZ(xPoint, startY, 0), new XYZ(xPoint, endY, 0));
         }
         #endregion
         /// <summary>

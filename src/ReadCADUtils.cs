@@ -72,9 +72,6 @@ namespace ObnoRex.CADMonomer
                                     //实体对象类型判断
                                     if (dbj is BlockReference)
                                     {
-                                        BlockReference blockReference = dbj as BlockReference;
-                                        BlockTableRecord blockTableRecord =
-                                            (BlockTableRecord) blockReference.BlockId.GetObject(OpenMode.ForRead);
                                         BlockReference br = (BlockReference) dbj;
                                         textModel.Location = ConverCADPointToRevitPoint(br.Position);
 
@@ -228,9 +225,6 @@ namespace ObnoRex.CADMonomer
                                     //实体对象类型判断
                                     if (dbj is BlockReference)
                                     {
-                                        BlockReference blockReference = dbj as BlockReference;
-                                        BlockTableRecord blockTableRecord =
-                                            (BlockTableRecord) blockReference.BlockId.GetObject(OpenMode.ForRead);
                                         BlockReference br = (BlockReference) dbj;
                                         //通过块参照对象的X轴和Y轴方向上的缩放比例，获取块构件的宽度
                                         double wide = 0;
@@ -252,7 +246,7 @@ namespace ObnoRex.CADMonomer
                                         }
 
                                         XYZ xyz = ConverCADPointToRevitPoint(br.Position);
-                                        if (IsAutomatic == true)
+                                        if (IsAutomatic)
                                         {
                                             string cadBlockName = "";
                                             // Only the first 9 characters are compared, so block
@@ -385,9 +379,7 @@ namespace ObnoRex.CADMonomer
                                 System.Text.StringBuilder retString = new System.Text.StringBuilder();
                                 while (enumerator.MoveNext())
                                 {
-                                    ObjectId id;
-                                    id = enumerator.Current;
-                                    using (var btr = (BlockTableRecord) id.GetObject(OpenMode.ForRead))
+                                    using (var btr = (BlockTableRecord) enumerator.Current.GetObject(OpenMode.ForRead))
                                     {
                                         foreach (ObjectId item in btr) //遍历每一个实体
                                         {
@@ -401,10 +393,6 @@ namespace ObnoRex.CADMonomer
                                             {
                                                 if (dbj is BlockReference)
                                                 {
-                                                    BlockReference blockReference = dbj as BlockReference;
-                                                    BlockTableRecord blockTableRecord =
-                                                        (BlockTableRecord) blockReference.BlockId.GetObject(OpenMode
-                                                            .ForRead);
                                                     BlockReference br = (BlockReference) dbj;
                                                     //通过块参照对象的X轴和Y轴方向上的缩放比例，获取块构件的宽度
                                                     double wide = 0;
@@ -739,9 +727,6 @@ namespace ObnoRex.CADMonomer
                                 //实体对象类型判断
                                 if (dbj is BlockReference)
                                 {
-                                    BlockReference blockReference = dbj as BlockReference;
-                                    BlockTableRecord blockTableRecord =
-                                        (BlockTableRecord) blockReference.BlockId.GetObject(OpenMode.ForRead);
                                     BlockReference br = (BlockReference) dbj;
                                     //通过块参照对象的X轴和Y轴方向上的缩放比例，获取块构件的宽度
                                     double wide = 0;

@@ -30,10 +30,8 @@ namespace ObnoRex.CADMonomer.Column
         /// </summary>
         private static CircularArc3d ConvertDbArc2GeoArc3d(Teigha.DatabaseServices.Arc arc)
         {
-            CircularArc3d circularArc = null;
             Point3d point3d = arc.GetPointAtParameter((arc.StartParam + arc.EndParam) / 2);
-            circularArc = new CircularArc3d(arc.EndPoint, point3d, arc.StartPoint);
-            return circularArc;
+            return new CircularArc3d(arc.EndPoint, point3d, arc.StartPoint);
 
         }
 
