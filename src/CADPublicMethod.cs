@@ -50,13 +50,11 @@ namespace ObnoRex.CADMonomer
                 else if (item.CadPolyLine != null)
                 {
                     var coordinates = item.CadPolyLine.GetCoordinates();
-                    StringBuilder stringBuilder = new StringBuilder();
                     for (int j = 0; j < coordinates.Count; j++)
                     {
                         // Points are overwritten in place, so the list holds Revit points from
                         // here on.
                         coordinates[j] = CADLocationCovert(coordinates[j].MillimetersToFeet(), transform, isUnit);
-                        stringBuilder.Append(coordinates[j]?.ToString() + "\n");
                     }
                     //生成曲线
                     List<Autodesk.Revit.DB.Line> curve = new List<Autodesk.Revit.DB.Line>();

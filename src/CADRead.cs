@@ -39,8 +39,6 @@ namespace ObnoRex.CADMonomer
         //根据选择的CAD块获取CAD块名称
         public static GeometryInstance GetCADDwg(Document doc, Reference r)
         {
-            // This representation is computed but not used further in this method.
-            string dwgRefStable = r.ConvertToStableRepresentation(doc);//关联
             //根据选择的模型线获取CAD文件
             Element elem = doc.GetElement(r);
             // Only a linked or imported CAD instance is accepted. Anything else shows a message
@@ -50,9 +48,7 @@ namespace ObnoRex.CADMonomer
                 TaskDialog.Show("提示", "请选择CAD图层！目前选择的图层类型是：" + elem + " " + elem.Category.Name);
                 return null;
             }
-            ImportInstance import = elem as ImportInstance;
             //遍历所有的导入实例GeometryInstance
-            IList<string> blist = new List<string>();
             GeometryElement gelem = elem.get_Geometry(new Options() { ComputeReferences = true });
             // This is the exact geometry piece the user picked. Its GraphicsStyleId identifies the
             // CAD layer that is searched for below.
@@ -68,11 +64,9 @@ namespace ObnoRex.CADMonomer
                 if (lineStyle != null)
                 {
                     lineStyleCate = lineStyle.GraphicsStyleCategory;//线样式（该CAD块对应的图层名称）
-                    string lineStyleName = lineStyle.GraphicsStyleCategory.Name;
                     foreach (GeometryObject item in gelem)
                     {
                         var gi = item as GeometryInstance;
-                        Transform transform = gi?.Transform;
 
 
                         if (gi != null)
@@ -287,8 +281,6 @@ namespace ObnoRex.CADMonomer
         private static void CollectionRXClass(Entity tempEntity, Matrix3d cur_transfrom, string LayerName, List<CADModel> cADModels, List<CADTextTag> cADTextTags)
         {
 
-            string layerName = tempEntity.Layer;
-
             // Entities on other layers are dropped before any type handling, so each call gathers
             // one layer only.
             if (!LayerName.Equals(tempEntity.Layer))
@@ -372,14 +364,10 @@ namespace ObnoRex.CADMonomer
                     }
 
                     Point3dCollection point3DCollection = new Point3dCollection();
-                    List<double> doubles = new List<double>();
                     foreach (ObjectId objId in line2dObj2)
                     {
                         Vertex2d vertex = (Vertex2d)objId.GetObject(OpenMode.ForRead);
 
-                        // Bulge values are gathered but not passed to PolyLine.Create, so the
-                        // result holds straight segments through the vertex positions only.
-                        doubles.Add(vertex.Bulge);
                         point3DCollection.Add(line2dObj2.VertexPosition(vertex));
                     }
                     //公制转英制
@@ -436,7 +424,6 @@ namespace ObnoRex.CADMonomer
                 case "AcDbArc":
                     Arc arcObj = (Arc)tempEntity;//dwg的圆弧
                     if (cur_transfrom != transfromZero) arcObj = arcObj.GetTransformedCopy(cur_transfrom) as Arc;
-                    Curve3d Tarc3d = CADPublicMethod.ConvertDbArc2GeoArc3d(arcObj);
                     double stAngle;
                     // The DWG start angle becomes the Revit start parameter and the end angle the
                     // end; an end below the start (an arc crossing 0) gets 2π added.
@@ -767,12 +754,10 @@ namespace ObnoRex.CADMonomer
                     }
 
                     Point3dCollection point3DCollection_2 = new Point3dCollection();
-                    List<double> doubles = new List<double>();
                     foreach (ObjectId objId in polyObj_2)
                     {
                         Vertex2d vertex = (Vertex2d)objId.GetObject(OpenMode.ForRead);
 
-                        doubles.Add(vertex.Bulge);
                         point3DCollection_2.Add(polyObj_2.VertexPosition(vertex));
                     }
                     //公制转英制
@@ -824,7 +809,6 @@ namespace ObnoRex.CADMonomer
                     Arc arcObj = (Arc)tempEntity;//dwg的圆弧
 
                     if (cur_transfrom != transfromZero) arcObj = arcObj.GetTransformedCopy(cur_transfrom) as Arc;
-                    Curve3d Tarc3d = CADPublicMethod.ConvertDbArc2GeoArc3d(arcObj);
 
                     double stAngle;
                     double endAngle;

@@ -32,13 +32,11 @@ namespace ObnoRex.CADMonomer
                 return Result.Cancelled;
             }
             UIDocument uiDoc = commandData.Application.ActiveUIDocument;
-            UIApplication uiApp = commandData.Application;
             app = commandData.Application.Application;
             doc = uiDoc.Document;
             #region <<选中CAD图纸>>
             // If the user presses Escape, PickObject throws rather than returning null.
             Reference reference = uiDoc.Selection.PickObject(ObjectType.PointOnElement, "请选择CAD轴网图层！");
-            string cadElementReference = reference.ConvertToStableRepresentation(doc);
             Element element = doc.GetElement(reference);
             ImportInstance importInstance = element as ImportInstance;
             //是不是CAd图纸
@@ -47,7 +45,6 @@ namespace ObnoRex.CADMonomer
                 TaskDialog.Show("提示", "请选择CAD图层！目前选择的图层类型是：" + element.ToString() + " " + element.Category.Name);
                 return Result.Cancelled;
             }
-            bool isUnit = true;
             //是不是链接CAD
             if (!importInstance.IsLinked)
             {

@@ -308,7 +308,6 @@ namespace ObnoRex.CADMonomer
                         {
                             using (SymbolTableEnumerator enumerator = blocktable.GetEnumerator())
                             {
-                                System.Text.StringBuilder retString = new System.Text.StringBuilder();
                                 while (enumerator.MoveNext())
                                 {
                                     //循环获取各个块表下的文字属性
@@ -376,7 +375,6 @@ namespace ObnoRex.CADMonomer
                         {
                             using (SymbolTableEnumerator enumerator = blocktable.GetEnumerator())
                             {
-                                System.Text.StringBuilder retString = new System.Text.StringBuilder();
                                 while (enumerator.MoveNext())
                                 {
                                     using (var btr = (BlockTableRecord) enumerator.Current.GetObject(OpenMode.ForRead))
@@ -461,7 +459,6 @@ namespace ObnoRex.CADMonomer
                         {
                             using (SymbolTableEnumerator enumerator = blocktable.GetEnumerator())
                             {
-                                System.Text.StringBuilder retString = new System.Text.StringBuilder();
                                 while (enumerator.MoveNext())
                                 {
                                     //循环获取各个块表下的文字属性
@@ -572,7 +569,6 @@ namespace ObnoRex.CADMonomer
                         {
                             using (SymbolTableEnumerator enumerator = blocktable.GetEnumerator())
                             {
-                                System.Text.StringBuilder retString = new System.Text.StringBuilder();
                                 while (enumerator.MoveNext())
                                 {
                                     using (var btr = (BlockTableRecord) enumerator.Current.GetObject(OpenMode.ForRead))

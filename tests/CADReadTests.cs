@@ -78,14 +78,14 @@ namespace CADMonomer.Tests
             var door = new GraphicsStyle(document, "A-DOOR");
             var wall = new GraphicsStyle(document, "A-WALL");
             GeometryInstance Instance(GraphicsStyle layer, string name, params GeometryObject[] content) =>
-                new GeometryInstance(new Element(document) { Name = layer.Name + "." + name }, new GeometryElement(content), Transform.Identity) { GraphicsStyleId = layer.Id };
+                new GeometryInstance(new Element(document) { Name = layer.Name + "." + name }, new GeometryElement(content)) { GraphicsStyleId = layer.Id };
             RevitLine leaf = RevitLine.CreateBound(new XYZ(0, 0, 0), new XYZ(3, 0, 0)), nestedLeaf = RevitLine.CreateBound(new XYZ(0, 0, 0), new XYZ(2, 0, 0));
             leaf.GraphicsStyleId = nestedLeaf.GraphicsStyleId = door.Id;
             var drawing = new GeometryInstance(new Element(document) { Name = "plan.dxf" }, new GeometryElement(new GeometryObject[]
             {
                 Instance(wall, "Wall", RevitLine.CreateBound(new XYZ(0, 0, 0), new XYZ(1, 0, 0))), Instance(door, "M_Door", leaf),
                 Instance(wall, "Room", Instance(door, "M_Door2", nestedLeaf))
-            }), Transform.Identity);
+            }));
             var import = new ImportInstance(document, new CADLinkType(document, "plan.dxf", 2), true, new GeometryElement(new[] { drawing }));
 
             Assert.Equal("M_Door", CADRead.CADBlockName(document, new Reference(import, leaf), "M_Door"));

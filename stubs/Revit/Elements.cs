@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace Autodesk.Revit.DB
@@ -102,8 +101,6 @@ namespace Autodesk.Revit.DB
 
         internal ElementId ElementId { get; }
         internal GeometryObject GeometryObject { get; }
-
-        public string ConvertToStableRepresentation(Document document) => ElementId.IntegerValue.ToString(CultureInfo.InvariantCulture);
     }
 
     public enum BuiltInParameter

@@ -75,8 +75,6 @@ namespace Autodesk.Revit.DB
             basisZ = new XYZ(0, 0, 1);
         }
 
-        public static Transform Identity => new Transform(new XYZ(0, 0, 0));
-
         public static Transform CreateTranslation(XYZ vector) => new Transform(vector);
 
         public XYZ OfPoint(XYZ point) => origin.Plus(OfVector(point));
@@ -265,15 +263,13 @@ namespace Autodesk.Revit.DB
     /// </summary>
     public class GeometryInstance : GeometryObject
     {
-        public GeometryInstance(Element symbol, GeometryElement symbolGeometry, Transform transform)
+        public GeometryInstance(Element symbol, GeometryElement symbolGeometry)
         {
             Symbol = symbol;
             SymbolGeometry = symbolGeometry;
-            Transform = transform;
         }
 
         public Element Symbol { get; }
         public GeometryElement SymbolGeometry { get; }
-        public Transform Transform { get; }
     }
 }

@@ -121,7 +121,7 @@ namespace Teigha.DatabaseServices
                     break;
                 case "POLYLINE":
                     var vertices = Following(records, ref i, "VERTEX")
-                        .Select(v => new Vertex2d { Position = new Point3d(v.D(10), v.D(20), r.D(30)), Bulge = v.D(42), Layer = v.S(8) ?? "0", Owner = owner })
+                        .Select(v => new Vertex2d { Position = new Point3d(v.D(10), v.D(20), r.D(30)), Layer = v.S(8) ?? "0", Owner = owner })
                         .ToList();
                     // Flags 8, 16 and 64 mark 3D polylines and meshes, which are skipped.
                     if (((int)r.D(70) & (8 | 16 | 64)) == 0)

@@ -109,14 +109,12 @@ namespace Teigha.DatabaseServices
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         internal override void TransformBy(Matrix3d transform) =>
-            Vertices = Vertices.Select(v => new Vertex2d { Position = v.Position.TransformBy(transform), Bulge = v.Bulge, Layer = v.Layer, Owner = v.Owner }).ToList();
+            Vertices = Vertices.Select(v => new Vertex2d { Position = v.Position.TransformBy(transform), Layer = v.Layer, Owner = v.Owner }).ToList();
     }
 
     public class Vertex2d : Entity
     {
         internal Point3d Position { get; set; }
-
-        public double Bulge { get; internal set; }
 
         internal override string ClassName => "AcDb2dVertex";
     }
@@ -176,11 +174,6 @@ namespace Teigha.DatabaseServices
         public Point3d Position { get; internal set; }
         public double Rotation { get; internal set; }
         public Scale3d ScaleFactors { get; internal set; }
-
-        /// <summary>
-        /// The block record that holds this reference.
-        /// </summary>
-        public ObjectId BlockId => Owner.Id;
 
         /// <summary>
         /// The block record that is inserted.
