@@ -144,10 +144,10 @@ namespace ObnoRex.CADMonomer
         public static string GetCADBlockName(Document doc, GeometryInstance blockGeo)
         {
             GraphicsStyle lineStyle = doc.GetElement(blockGeo.GraphicsStyleId) as GraphicsStyle;
-            string ShortName = lineStyle.Name;
+            string styleName = lineStyle.Name;
             // The Revit symbol name carries the style name followed by a dot as a prefix. Removing
             // it leaves the CAD block name, so "S.Door" with style "S" gives "Door".
-            return blockGeo.Symbol.Name.Replace(ShortName + ".", "");
+            return blockGeo.Symbol.Name.Replace(styleName + ".", "");
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace ObnoRex.CADMonomer
                                 CADTextModel textModel = new CADTextModel();
                                 // Erased entities are not opened. A non-entity object in model
                                 // space would fail this cast.
-                                Entity dbj = (Entity) (item).GetObject(OpenMode.ForRead, false, false);
+                                Entity dbj = (Entity) item.GetObject(OpenMode.ForRead, false, false);
                                 // This is a substring match that is case sensitive, so "AXIS_TEXT"
                                 // and "DIM-AXIS" both qualify but "axis" does not.
                                 if (dbj.Layer.Contains("AXIS"))
@@ -219,7 +219,7 @@ namespace ObnoRex.CADMonomer
                             {
                                 // The third argument opens entities even on locked layers. Erased
                                 // entities are still skipped.
-                                Entity dbj = (Entity) (id).GetObject(OpenMode.ForRead, false, true);
+                                Entity dbj = (Entity) id.GetObject(OpenMode.ForRead, false, true);
                                 if (dbj.Layer.Contains(LayerName))
                                 {
                                     //实体对象类型判断
@@ -317,7 +317,7 @@ namespace ObnoRex.CADMonomer
                                         {
                                             // A non-entity object in a record would fail this
                                             // cast.
-                                            Entity dbObj = (Entity) (item).GetObject(OpenMode.ForRead, false, false);
+                                            Entity dbObj = (Entity) item.GetObject(OpenMode.ForRead, false, false);
                                             CADTextModel cadTextModel = new CADTextModel();
                                             //实体对象类型判断
                                             switch (dbObj.GetRXClass().Name)
@@ -384,7 +384,7 @@ namespace ObnoRex.CADMonomer
                                             // Every block table record is scanned, so references
                                             // nested in block definitions are reported in
                                             // block-local coordinates.
-                                            Entity dbj = (Entity) (item).GetObject(OpenMode.ForRead, false, true);
+                                            Entity dbj = (Entity) item.GetObject(OpenMode.ForRead, false, true);
                                             CADTextModel cadTextModel = new CADTextModel();
                                             //实体对象类型判断
                                             if (dbj.Layer.Contains(LayerName))
@@ -466,7 +466,7 @@ namespace ObnoRex.CADMonomer
                                     {
                                         foreach (ObjectId item in btr) //遍历每一个实体
                                         {
-                                            Entity dbj = (Entity) (item).GetObject(OpenMode.ForRead, false, true);
+                                            Entity dbj = (Entity) item.GetObject(OpenMode.ForRead, false, true);
                                             // The null check is needed because the erased-object
                                             // open can return null. The check is not needed for
                                             // non-entity types, since the direct cast would throw
@@ -575,7 +575,7 @@ namespace ObnoRex.CADMonomer
                                     {
                                         foreach (ObjectId item in btr) //遍历每一个实体
                                         {
-                                            Entity dbj = (Entity) (item).GetObject(OpenMode.ForRead, false, false);
+                                            Entity dbj = (Entity) item.GetObject(OpenMode.ForRead, false, false);
                                             CADGeometryModel cadGeometryModel = new CADGeometryModel();
 
                                             if (layerNames != null)
@@ -710,7 +710,7 @@ namespace ObnoRex.CADMonomer
                         {
                             foreach (ObjectId id in model) //遍历每一个实体
                             {
-                                Entity dbj = (Entity) (id).GetObject(OpenMode.ForRead, false, true);
+                                Entity dbj = (Entity) id.GetObject(OpenMode.ForRead, false, true);
                                 // A null LayerName keeps every layer. Otherwise the match is a
                                 // substring match that is case sensitive.
                                 if (LayerName != null)

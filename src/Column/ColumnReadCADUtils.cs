@@ -52,9 +52,9 @@ namespace ObnoRex.CADMonomer.Column
 
                 using (Teigha.DatabaseServices.Transaction trans = database.TransactionManager.StartTransaction())
                 {
-                    using (BlockTable blockTable = (BlockTable)(database.BlockTableId.GetObject(OpenMode.ForRead, true)))
+                    using (BlockTable blockTable = (BlockTable)database.BlockTableId.GetObject(OpenMode.ForRead, true))
                     {
-                        using (BlockTableRecord blockTableRecord = (BlockTableRecord)(blockTable[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForRead, true)))
+                        using (BlockTableRecord blockTableRecord = (BlockTableRecord)blockTable[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForRead, true))
                         {
                             foreach (ObjectId item in blockTableRecord)
                             {
@@ -189,9 +189,9 @@ namespace ObnoRex.CADMonomer.Column
 
                 using (Teigha.DatabaseServices.Transaction trans = database.TransactionManager.StartTransaction())
                 {
-                    using (BlockTable blockTable = (BlockTable)(database.BlockTableId.GetObject(OpenMode.ForRead, true)))
+                    using (BlockTable blockTable = (BlockTable)database.BlockTableId.GetObject(OpenMode.ForRead, true))
                     {
-                        using (BlockTableRecord blockTableRecord = (BlockTableRecord)(blockTable[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForRead, true)))
+                        using (BlockTableRecord blockTableRecord = (BlockTableRecord)blockTable[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForRead, true))
                         {
                             foreach (ObjectId item in blockTableRecord)
                             {
